@@ -56,10 +56,15 @@ public class Player : ScriptComponent {
 		// have run first.
 		GetScript().Globals["info"]=(System.Action<string, float>) Info;
 	}
+	// Display lines of the scripts are shown in the info window, the speaker's name above the text.
+	public override void OnInitialize() {
+		GetManager ().SetPrintAction ((tag, body) => Info (tag == "" ? body : tag + "\n" + body, 3.0f));
+	}
 	public void Info(string mes, float t) {
 		infoWindow.GetComponentInChildren<UnityEngine.UI.Text> ().text = mes;
 		infoWindow.SetActive(true);
-		// Each call schedules its own erase, so an earlier timer can hide a newer message early.
+		// A newer message cancels the erase of an earlier one, so it stays its own time.
+		CancelInvoke ("InfoErase");
 		Invoke ("InfoErase", t);
 	}
 	public void InfoErase() {
