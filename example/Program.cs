@@ -41,7 +41,7 @@ public static class Program {
 			var target = Object.FindObjectsOfType<MonoBehaviour>()
 				.FirstOrDefault(b => b.GetType().GetMethod(arg, Type.EmptyTypes)?.DeclaringType == b.GetType());
 			if (target == null) return "no button " + arg;
-			target.GetType().GetMethod(arg).Invoke(target, null);
+			target.SendMessage(arg);
 			break;
 		case "mouse": Input.mouseButton = true; break;
 		case "key": Input.keyUp = Enum.Parse<KeyCode>(arg); break;

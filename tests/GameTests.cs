@@ -57,7 +57,10 @@ public class GameTests {
 
 	[Fact]
 	public void RecordsShowTheFileAndWritingKeepsTheRest() {
-		File.WriteAllText(record, "[Other]\nst0=1\n[UniZeni]\nst0=8347\nst2=6000\n");
+		File.WriteAllText(record, "[Other]\nst0=1\n");
+		Player.SetHiscore(0, 8347);
+		Player.SetHiscore(2, 6000);
+		Player.SetHiscore(1, 6);
 		Player.SetHiscore(1, 5);
 		Program.Start();
 		Assert.Contains("st1: 01:23:47\nst2: 00:00:05\nst3: 01:00:00", Program.Do("click HiScoreButton"));
