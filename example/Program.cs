@@ -48,12 +48,12 @@ public static class Program {
 		case "gui": GUI.pressed = arg; break;
 		case "touch":
 			var player = Object.FindObjectOfType<Player>();
-			var other = Object.FindObjectsOfType<Collider>().Where(c => c.tag == arg)
+			var other = player == null ? null : Object.FindObjectsOfType<Collider>().Where(c => c.tag == arg)
 				.OrderBy(c => Vector3.Distance(c.transform.position, player.transform.position)).FirstOrDefault();
 			if (other == null) return "nothing tagged " + arg;
 			player.SendMessage("OnTriggerEnter", other);
 			break;
-		case "wait": frames = Math.Max(2, (int)Math.Round(float.Parse(arg) / Engine.frameTime)); break;
+		case "wait": frames = Math.Max(2, (int)Math.Round(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) / Engine.frameTime)); break;
 		default: return "words: click NAME, mouse, key KEY, gui CAPTION, touch TAG, wait SECONDS";
 		}
 		for (int i = 0; i < frames && !Engine.quit; i++) {
