@@ -183,8 +183,9 @@ public class Player : ScriptComponent {
 				ColliderChange (false);
 			} else {
 				Vector3 p = transform.position;
-				// Step is backtime squared times 0.03, so 2 s left moves 0.12 units per frame.
-				p -= transform.forward * backtime * backtime * 0.03f;
+				// Step is backtime squared times 1.8 a second (0.03 a frame at 60 frames a second), so
+				// 2 s left moves 7.2 units a second; a paused game moves nothing.
+				p -= transform.forward * backtime * backtime * 1.8f * Time.deltaTime;
 				transform.position = p;
 				return;
 			}

@@ -126,6 +126,12 @@ public class GameTests {
 		Assert.False(player.GetComponent<ThirdPersonUserControl>().controlled);
 		Program.Do("touch Trap4");
 		Assert.True(player.hipCollider.enabled && !player.GetComponent<CapsuleCollider>().enabled);
+		Program.Do("key Escape");
+		var at = player.transform.position;
+		Program.Do("wait 1");
+		Assert.Equal(at, player.transform.position);
+		Program.Do("gui ゲームに戻る");
+		Assert.NotEqual(at, player.transform.position);
 		Program.Do("wait 2");
 		Assert.True(!player.hipCollider.enabled && player.GetComponent<CapsuleCollider>().enabled);
 	}
