@@ -209,6 +209,10 @@ public class ScriptManager : MonoBehaviour {
 		bool bEof = false;
 		int currentLine = 1;
 		int i = 0;
+		// An empty script converts to nothing.
+		if (slua.Length == 0) {
+			return "";
+		}
 		// Lua部分はそのまま保存する。
 		// 行頭の命令はLuaに変換する。
 		for (;;) {
