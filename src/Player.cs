@@ -143,8 +143,7 @@ public class Player : ScriptComponent {
 		int t2 = t % 6000;
 		int s = t2 / 100;
 		int p = t2 % 100;
-		string tx = string.Format("{0:00}:{1:00}:{2:00}", m, s, p);
-		return tx;
+		return string.Format("{0:00}:{1:00}:{2:00}", m, s, p);
 	}
 	void UpdateTime(int nowScore) {
 		timeText.text = GetTimeString(nowScore);

@@ -28,7 +28,7 @@ public class ScriptComponent : MonoBehaviour {
 	/// Virtual so subclasses can extend it, but overrides must call base or the manager stays null.
 	/// </summary>
 	public virtual void Awake() {
-		manager = FindObjectOfType<ScriptManager>()as ScriptManager;
+		manager = FindObjectOfType<ScriptManager>();
 	}
 	public virtual void OnInitialize() {	
 	}
