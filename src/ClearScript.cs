@@ -10,12 +10,12 @@ public class ClearScript : MonoBehaviour {
     public Material lastSky;
 
     float st;
-    Animator a;
+    Animator anim;
     bool first = true;
     float t = 0;
     
     void Start () {
-        a = GetComponent<Animator>();
+        anim = GetComponent<Animator>();
 
         if (Player.stage > 0) {
             planeRenderer.sharedMaterial = pm;
@@ -38,7 +38,7 @@ public class ClearScript : MonoBehaviour {
 
             scoreText.text += s;
 
-            a.Play("Salute");
+            anim.Play("Salute");
             GetComponent<UnityChan.FaceUpdate>().OnCallChangeFace("smile2@sd_hmd");
             for (int i = 0; i < 60; i++) {
                 // Integer arguments return whole numbers with an exclusive maximum, so x ranges

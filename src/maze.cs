@@ -48,14 +48,14 @@ public class maze : MonoBehaviour
                 case 2:
                     // Tiles are 3 units apart, with rows running toward negative z. For example, i
                     // = 45 gives x = 15, z = -6.
-                    var z = Instantiate(cube, new Vector3(i % 20 * 3, 1.5f, -(i / 20) * 3), Quaternion.identity, transform);
+                    var cubeObject = Instantiate(cube, new Vector3(i % 20 * 3, 1.5f, -(i / 20) * 3), Quaternion.identity, transform);
                     var com = new CombineInstance();
-                    var zf = z.GetComponent<MeshFilter>();
-                    com.mesh = zf.sharedMesh;
-                    com.transform = zf.transform.localToWorldMatrix;
+                    var cubeFilter = cubeObject.GetComponent<MeshFilter>();
+                    com.mesh = cubeFilter.sharedMesh;
+                    com.transform = cubeFilter.transform.localToWorldMatrix;
                     instances.Add(com);
                     // Only the mesh and matrix are kept, so the temporary cube object is removed.
-                    Destroy(z);
+                    Destroy(cubeObject);
                     break;
                 case 3:
                     Instantiate(coin, new Vector3(i % 20 * 3, 0, -(i / 20) * 3), Quaternion.identity, transform);
